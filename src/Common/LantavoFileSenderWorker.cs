@@ -144,6 +144,7 @@ namespace De.Lantavo.Common
                     _fileReceiverProxy.CallBeginSaveFile(uploadCard.ReceiverId, uploadCard.InteractionId, uploadCard.CustomId);
                     OnFileTransferBegun(new LantavoFileTransferBegunEventArgs(uploadCard.InteractionId, uploadCard.CustomId));
 
+                    long sourceFileSize = uploadCard.FileInfoBasic.Length;
                     long sentFileSize = 0;
                     while (true)
                     {
@@ -164,8 +165,8 @@ namespace De.Lantavo.Common
 
                         // Counted as the receiver counts it.
                         double progress = 0;
-                        if (uploadCard.FileInfoBasic.Length > 0)
-                            progress = (double)sentFileSize/uploadCard.FileInfoBasic.Length;
+                        if (sourceFileSize > 0)
+                            progress = (double)sentFileSize/sourceFileSize;
                         OnFileTransferProgressChanged(new LantavoFileTransferProgressChangedEventArgs(
                             uploadCard.InteractionId, uploadCard.CustomId, Convert.ToInt32(Math.Round(progress*100))));
                     }
