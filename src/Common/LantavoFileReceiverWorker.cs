@@ -74,8 +74,8 @@ namespace De.Lantavo.Common
                 {
                     LantavoTracer.TraceDebug("Opening file '{1}'. [ID '{0}']", uploadCard.InteractionId, uploadCard.TargetFilePath);
                     // The card is already in the catalog when the file is opened; if opening fails
-                    // the card is disposed but stays in the catalog, so a later initiate with the
-                    // same ID is treated as a duplicate.
+                    // the card is removed from the catalog again and disposed, so a later initiate
+                    // with the same ID can retry.
                     uploadCard.OpenFile();
                     OnFileTransferInitiated(new LantavoFileTransferInitiatedEventArgs(
                         uploadCard.InteractionId, uploadCard.CustomId));
@@ -84,6 +84,9 @@ namespace De.Lantavo.Common
             }
             catch (Exception exception)
             {
+                // A card that is still set here was added to the catalog; it must not stay there.
+                if (uploadCard != null)
+                    RemoveUploadCard(uploadCard);
                 // Every failure, including a null target path or an open error, reaches the caller
                 // as LantavoFileUploadException with the cause inside.
                 throw new LantavoFileUploadException(exception);

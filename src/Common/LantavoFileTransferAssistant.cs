@@ -114,12 +114,21 @@ namespace De.Lantavo.Common
                 handleInteractionId(interactionCard.CustomId, interactionCard.InteractionId);
 
             // The card is already in the catalog when this call runs; if the call throws, the card
-            // stays there until a reply for its ID arrives.
-            _fileReceiverProxy.CallInitiateFileInteraction(
-                        interactionCard.ReceiverId,
-                        interactionCard.InteractionId, interactionCard.CustomId, interactionCard.InteractionCategory,
-                        interactionCard.FileInfoBasic,
-                        fileDetectionOption);
+            // is removed again, because no reply for its ID is to be expected.
+            try
+            {
+                _fileReceiverProxy.CallInitiateFileInteraction(
+                            interactionCard.ReceiverId,
+                            interactionCard.InteractionId, interactionCard.CustomId, interactionCard.InteractionCategory,
+                            interactionCard.FileInfoBasic,
+                            fileDetectionOption);
+            }
+            catch
+            {
+                LantavoFileTransferAssistantInteractionCard removedCard;
+                _interactionCardCatalog.TryRemove(interactionCard.InteractionId, out removedCard);
+                throw;
+            }
             return interactionCard.InteractionId;
         }
 

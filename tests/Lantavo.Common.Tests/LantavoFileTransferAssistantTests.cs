@@ -112,6 +112,22 @@ namespace De.Lantavo.Common.Tests
         }
 
         [Fact]
+        public void Receiver_TargetThatCannotBeOpened_LeavesIdFreeForRetry()
+        {
+            var interactionId = Guid.NewGuid();
+            var target = Path.Combine(_folder, "later", "retried.bin");
+            Assert.Throws<LantavoFileUploadException>(
+                () => _receiver.HandleInitiateSaveFile(interactionId, null, target, 3, null));
+
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            _receiver.HandleInitiateSaveFile(interactionId, null, target, 3, null);
+            _receiver.HandleSaveFilePackage(interactionId, new byte[] { 1, 2, 3 });
+            _receiver.HandleEndSaveFile(interactionId);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(target));
+        }
+
+        [Fact]
         public void Sender_ReplyForUnknownOrAnsweredInteraction_ReturnsFalse()
         {
             var interactionId = Send(Source("answered.bin", 10));
